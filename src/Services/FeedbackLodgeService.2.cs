@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using System.Text.Json;
+
+namespace RuTIMS_GRM.Services
+{
+    public class FeedbackLodgeService
+    {
+        private readonly HttpClient _httpClient;
+        private const string API_URL = "https://feedback-api.example/api/CitizenFeedback/check_feedback";
+
+        public FeedbackLodgeService(HttpClient httpClient)
+        {
+            _httpClient = httpClient;
+        }
+
+        /// <summary>
+        /// Callers must tell null (HTTP error, unreadable body, Success false or exception) from an
+        /// empty list (success with no records).
+        /// </summary>
+        public async Task<List<FeedbackLodgeResult>> FetchAndShowFeedbackLodge(string grmCode)
+        {
+            try
+            {
+                // Escaping keeps codes containing '&', '?' or spaces from breaking the query; a
+                // null code throws here and ends in the catch.
+                string urlWithParam = $"{API_URL}?grmCode={Uri.EscapeDataString(grmCode)}";
+
+                HttpResponseMessage response = await _httpClient.GetAsync(urlWithParam);
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    System.Console.WriteLine("No response from the server");
+                    return null;
+                }
+
+                var result = await response.Content.ReadFromJsonAsync<FeedbackLodgeApiResponse>();
+
+                if (result == null)
+                {
+                    System.Console.WriteLine("Empty or null response");
+                    return null;
+                }
+
+                if (!result.Success)
+                {
+                    System.Console.WriteLine(result.Message ?? "No data found");
+                    return null;
+                }
+
+                // Missing Data on success still counts as "none found", not failure.
+                return result.Data ?? new List<FeedbackLodgeResult>();
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine("Error fetching feedback lodge: " + ex.Message);
+                return null;
+            }
+        }
+    }
+}
