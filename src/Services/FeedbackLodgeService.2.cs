@@ -27,7 +27,7 @@ namespace RuTIMS_GRM.Services
             {
                 // Escaping keeps codes containing '&', '?' or spaces from breaking the query; a
                 // null code throws here and ends in the catch.
-                string urlWithParam = $"{API_URL}?grmCode={Uri.EscapeDataString(grmCode)}";
+                string urlWithParam = $"{ServerSetting.Resolve(API_URL)}?grmCode={Uri.EscapeDataString(grmCode)}";
 
                 HttpResponseMessage response = await _httpClient.GetAsync(urlWithParam);
 

@@ -23,7 +23,7 @@ namespace RuTIMS_GRM.Services
         {
             try
             {              
-                var response = await _httpClient.GetAsync(API_URL);
+                var response = await _httpClient.GetAsync(ServerSetting.Resolve(API_URL));
                 if (response.IsSuccessStatusCode)
                 {
                     // Case-insensitive matching lets server field names differ in casing from the

@@ -25,7 +25,7 @@ public class PlripOfficeNameService
     {
         try
         {
-            var response = await _httpClient.GetAsync(API_URL);
+            var response = await _httpClient.GetAsync(ServerSetting.Resolve(API_URL));
             if (response.IsSuccessStatusCode)
             {
                 // Case-insensitive matching also accepts field names differing from the

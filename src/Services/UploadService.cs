@@ -44,7 +44,7 @@ public class UploadService
             // the path.
             form.Add(fileContent, "file", fileName);
 
-            var response = await _httpClient.PostAsync(UploadUrl, form);
+            var response = await _httpClient.PostAsync(ServerSetting.Resolve(UploadUrl), form);
             // The body is read whatever the status code, so a non-success reply with valid JSON is
             // still reported through Success.
             var raw = await response.Content.ReadAsStringAsync();
