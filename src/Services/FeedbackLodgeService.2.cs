@@ -11,6 +11,7 @@ namespace RuTIMS_GRM.Services
     {
         private readonly HttpClient _httpClient;
         private const string API_URL = "https://feedback-api.example/api/CitizenFeedback/check_feedback";
+        private const string REMINDER_URL = "https://feedback-api.example/api/CitizenFeedback/lodge_reminder";
 
         public FeedbackLodgeService(HttpClient httpClient)
         {
@@ -58,6 +59,32 @@ namespace RuTIMS_GRM.Services
             {
                 System.Console.WriteLine("Error fetching feedback lodge: " + ex.Message);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Posts a reminder/clarification for the code. True only when the server answered that it
+        /// took it; every failure is logged and gives false.
+        /// </summary>
+        public async Task<bool> LodgeReminderAsync(string grmCode)
+        {
+            try
+            {
+                HttpResponseMessage response = await _httpClient.PostAsJsonAsync(ServerSetting.Resolve(REMINDER_URL), new { grmCode });
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    System.Console.WriteLine("No response from the server");
+                    return false;
+                }
+
+                var result = await response.Content.ReadFromJsonAsync<FeedbackLodgeApiResponse>();
+                return result?.Success == true;
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine("Error lodging reminder: " + ex.Message);
+                return false;
             }
         }
     }

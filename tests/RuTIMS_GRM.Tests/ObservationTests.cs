@@ -39,7 +39,7 @@ public class ObservationTests
         Assert.Contains("Uploaded", cards[1].TextContent);
     }
 
-    private static async Task<IRenderedComponent<GrmDetails>> Details(TestApp app, string path)
+    internal static async Task<IRenderedComponent<GrmDetails>> Details(TestApp app, string path)
     {
         app.Navigate($"/grmDetails?FilePath={Uri.EscapeDataString(path)}");
         var page = app.Bunit.Render<GrmDetails>();
@@ -47,7 +47,7 @@ public class ObservationTests
         return page;
     }
 
-    private static IElement Button(IRenderedComponent<GrmDetails> page, string label) =>
+    internal static IElement Button(IRenderedComponent<GrmDetails> page, string label) =>
         page.FindAll("button").Single(b => b.TextContent.Contains(label));
 
     [Fact]

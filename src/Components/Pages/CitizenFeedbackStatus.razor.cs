@@ -540,8 +540,14 @@ namespace RuTIMS_GRM.Components.Pages
                     return;
                 }
 
-                await Task.Delay(300);
+                if (!await FeedbackLodgeService.LodgeReminderAsync(result.GrmCode))
+                {
+                    reminderMessage = "स्मरण/स्पष्टीकरण पठाउन सकिएन। कृपया पुन: प्रयास गर्नुहोस्।";
+                    return;
+                }
 
+                // Taken as the last reminder date, so the 7-day rule holds for the next tap.
+                result.RemClarDate = DateTime.Now.ToString("s");
                 reminderMessage = "तपाईंको स्मरण/स्पष्टीकरण सफलतापूर्वक पेश गरियो।";
                 return;
             }
