@@ -9,7 +9,7 @@ namespace RuTIMS_GRM.Data;
         public class PlripOfficeNameData
         {
             [JsonPropertyName("id")]
-            [PrimaryKey, AutoIncrement]
+            [PrimaryKey]
             [Column("id")]
             public int Id { get; set; }
 

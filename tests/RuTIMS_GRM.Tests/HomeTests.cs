@@ -30,7 +30,7 @@ public class HomeTests
         using var app = new TestApp();
         app.LogIn(downloaded: false);
         await TapAll(app.Bunit.Render<Home>(), app, "/", "/", "/", "/settings");
-        Assert.Equal(3, app.Output.Split("[Alert] Download Data Form Server!").Length - 1);
+        Assert.Equal(3, app.Output.Split("[Alert] Download Data From Server!").Length - 1);
     }
 
     [Fact]

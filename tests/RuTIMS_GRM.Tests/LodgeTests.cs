@@ -11,8 +11,8 @@ public class LodgeTests
     {
         var app = new TestApp();
         var lists = app.Get<InternalDatabaseService>();
-        await lists.SaveGrievanceTypeAsync(new() { new() { GrievanceType = "सेवा प्रवाहमा ढिलाइ" }, new() { GrievanceType = "अन्य" } });
-        await lists.SavePlripOfficeNameAsync(new() { new() { OfficeCode = "1001", OfficeName = "मालपोत कार्यालय, काठमाडौं" } });
+        await lists.SaveGrievanceTypeAsync(new() { new() { Id = 1, GrievanceType = "सेवा प्रवाहमा ढिलाइ" }, new() { Id = 2, GrievanceType = "अन्य" } });
+        await lists.SavePlripOfficeNameAsync(new() { new() { Id = 1, OfficeCode = "1001", OfficeName = "मालपोत कार्यालय, काठमाडौं" } });
         return app;
     }
 

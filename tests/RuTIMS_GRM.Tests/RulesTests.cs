@@ -53,8 +53,8 @@ public class RulesTests
     {
         using var app = new TestApp();
         var lists = app.Get<InternalDatabaseService>();
-        await lists.SaveGrievanceTypeAsync(new() { new() { GrievanceType = "B" }, new() { GrievanceType = "A" }, new() { GrievanceType = "B" } });
-        await lists.SavePlripOfficeNameAsync(new() { new() { OfficeCode = "Z9", OfficeName = "Z" }, new() { OfficeCode = "A1", OfficeName = "A" }, new() { OfficeCode = "Z9", OfficeName = "Z again" } });
+        await lists.SaveGrievanceTypeAsync(new() { new() { Id = 1, GrievanceType = "B" }, new() { Id = 2, GrievanceType = "A" }, new() { Id = 3, GrievanceType = "B" } });
+        await lists.SavePlripOfficeNameAsync(new() { new() { Id = 1, OfficeCode = "Z9", OfficeName = "Z" }, new() { Id = 2, OfficeCode = "A1", OfficeName = "A" }, new() { Id = 3, OfficeCode = "Z9", OfficeName = "Z again" } });
 
         Assert.Equal(new[] { "1:B", "2:A" }, (await lists.GetDistinctGrievanceTypeAsync()).Select(t => $"{t.Id}:{t.GrievanceType}"));
         Assert.Equal(new[] { "A1:A", "Z9:Z" }, (await lists.GetDistinctPlripOfficeNameAsync()).Select(o => $"{o.OfficeCode}:{o.OfficeName}"));

@@ -44,17 +44,18 @@ public class ServerTests
     }
 
     [Fact]
-    public async Task Download_stores_both_lists_once_each_and_sets_the_flag()
+    public async Task Download_twice_stores_both_lists_once_each_with_the_server_ids_and_sets_the_flag()
     {
         using var app = new TestApp(FeedbackServer.Url);
         app.LogIn(downloaded: false);
+        await app.Bunit.Render<Settings>().Find("button").ClickAsync(new MouseEventArgs());
         await app.Bunit.Render<Settings>().Find("button").ClickAsync(new MouseEventArgs());
 
         Assert.Contains("[Alert] Success: Data fetched successfully", app.Output);
         Assert.Equal(1, Preferences.Get("download_from_server", 0));
         var lists = app.Get<InternalDatabaseService>();
-        Assert.Equal(5, (await lists.GetDistinctGrievanceTypeAsync()).Count);
-        Assert.Equal(new[] { "1001", "1002", "2001" }, (await lists.GetDistinctPlripOfficeNameAsync()).Select(o => o.OfficeCode));
+        Assert.Equal(new[] { 1, 2, 3, 4, 6 }, (await lists.GetDistinctGrievanceTypeAsync()).Select(t => t.Id));
+        Assert.Equal(new[] { (1, "1001"), (2, "1002"), (3, "2001") }, (await lists.GetDistinctPlripOfficeNameAsync()).Select(o => (o.Id, o.OfficeCode)));
     }
 
     [Fact]

@@ -37,7 +37,7 @@ namespace RuTIMS_GRM.Components.Pages
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
                     await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(
-                        "Download Data Form Server!",
+                        "Download Data From Server!",
                         "Please download data from server first. Go to Settings → Download Data From Server.",
                         "OK");
                 });
