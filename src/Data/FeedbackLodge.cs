@@ -66,9 +66,9 @@ public class FeedbackLodge
                 : long.TryParse(GpsDateString, out var ticks)
                     ? (ticks >= DateTime.MinValue.Ticks && ticks <= DateTime.MaxValue.Ticks ? new DateTime(ticks) : (DateTime?)null)
                     : (DateTime?)null;
-        // Writes whole seconds only, so the fraction is lost on a round trip and Kind comes back
-        // Unspecified.
-        set => GpsDateString = value?.ToString("yyyy-MM-dd HH:mm:ss");
+        // Writes whole seconds only, in the invariant culture the getter reads, so the fraction is
+        // lost on a round trip and Kind comes back Unspecified.
+        set => GpsDateString = value?.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
     }
 
     [Column("reveal_personal_info")]

@@ -23,6 +23,7 @@ public class ExportService
     public async Task<(bool Success, string Message, string? FilePath)>
         ExportDatabaseByDbNameAsync(string dbName)
     {
+        SQLiteAsyncConnection? exportDb = null;
         try
         {
             // Get all FeedbackLodge data from external db
@@ -48,7 +49,7 @@ public class ExportService
                 File.Delete(exportPath);
 
             // Create new db file and insert data
-            var exportDb = new SQLiteAsyncConnection(exportPath, true);
+            exportDb = new SQLiteAsyncConnection(exportPath, true);
             await exportDb.CreateTableAsync<FeedbackLodge>();
 
             foreach (var item in feedbackList)
@@ -68,6 +69,8 @@ public class ExportService
         }
         catch (Exception ex)
         {
+            // The export file is closed on failure too, so it is not left open and locked.
+            if (exportDb != null) await exportDb.CloseAsync();
             return (false, $"Export failed: {ex.Message}", null);
         }
     }
@@ -88,16 +91,17 @@ public class ExportService
         foreach (var file in files)
         {
             var isSynced = false;
+            SQLiteAsyncConnection? db = null;
             try
             {
-                var db = new SQLiteAsyncConnection(file, true);
+                db = new SQLiteAsyncConnection(file, true);
                 var record = await db.Table<FeedbackLodge>().FirstOrDefaultAsync();
                 // Upload state is taken from the first row only. An empty or unreadable file shows
                 // as Pending.
                 isSynced = record?.IsSynced ?? false;
                 await db.CloseAsync();
             }
-            catch { }
+            catch { if (db != null) await db.CloseAsync(); }
 
             result.Add(new ExportedDbInfo
             {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using RuTIMS_GRM.Components.Pages;
@@ -45,6 +46,8 @@ public class LodgeTests
     public async Task New_grievance_is_exported_alone_with_every_field_and_then_edited_in_place()
     {
         using var app = await ReadyApp();
+        // A device culture with Buddhist years must not change the stored fix time.
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
         Environment.SetEnvironmentVariable("MAUI_GEOLOCATION", "27.7172,85.324,1400");
         var page = Open(app);
         Environment.SetEnvironmentVariable("MAUI_GEOLOCATION", null);

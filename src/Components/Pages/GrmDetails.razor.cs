@@ -558,11 +558,14 @@ namespace RuTIMS_GRM.Components.Pages
             // is not held open while the page stays on screen, which matters because Delete and
             // Upload work on the same file.
             var db = new SQLiteAsyncConnection(FilePath);
-            fbl = await db.Table<FeedbackLodge>().FirstOrDefaultAsync();
-            // Set before isLoading is cleared, so the first full render already has the buttons in
-            // the right locked state.
-            isAlreadyUploaded = fbl?.IsSynced ?? false;
-            await db.CloseAsync();
+            try
+            {
+                fbl = await db.Table<FeedbackLodge>().FirstOrDefaultAsync();
+                // Set before isLoading is cleared, so the first full render already has the buttons
+                // in the right locked state.
+                isAlreadyUploaded = fbl?.IsSynced ?? false;
+            }
+            finally { await db.CloseAsync(); }
             isLoading = false;
         }
         private void GoBack() { Navigation.NavigateTo("/", false, false); }
