@@ -69,7 +69,7 @@ namespace RuTIMS_GRM.Components.Pages
 
             NavigationManager.NavigateTo(url);
         }
-        private async Task ToggleFab()
+        private async Task StartNewLodge()
         {
             // The table is cleared before the checks run, so it is emptied even when navigation is
             // then refused.
