@@ -22,7 +22,7 @@ namespace RuTIMS_GRM.Services
         /// Callers must tell null (HTTP error, unreadable body, Success false or exception) from an
         /// empty list (success with no records).
         /// </summary>
-        public async Task<List<FeedbackLodgeResult>> FetchAndShowFeedbackLodge(string grmCode)
+        public async Task<List<FeedbackLodgeResult>> FetchFeedbackLodgeAsync(string grmCode)
         {
             try
             {

@@ -77,7 +77,7 @@ public class ServerTests
         var page = await ObservationTests.Details(app, path);
         await ObservationTests.Button(page, "Upload").ClickAsync(new MouseEventArgs());
 
-        var held = Assert.Single((await app.Get<FeedbackLodgeService>().FetchAndShowFeedbackLodge("grm-1002-2-2026-9001"))!);
+        var held = Assert.Single((await app.Get<FeedbackLodgeService>().FetchFeedbackLodgeAsync("grm-1002-2-2026-9001"))!);
         Assert.Equal(("ढिलो", "मालपोत कार्यालय, ललितपुर", "Pending"), (held.GrievanceDesc, held.OfficeName, held.Status));
         Assert.True((await app.Get<ExportService>().GetExportedDatabasesAsync()).Single().IsUploaded);
         Assert.True(ObservationTests.Button(page, "Edit").HasAttribute("disabled"));
@@ -115,7 +115,7 @@ public class ServerTests
         var old = await Search(app, "grm-1001-1-2026-0001");
         await old.Find(".result-card + .grm-section button").ClickAsync(new MouseEventArgs());
         Assert.Contains("तपाईंको स्मरण/स्पष्टीकरण सफलतापूर्वक पेश गरियो।", old.Markup);
-        var kept = (await app.Get<FeedbackLodgeService>().FetchAndShowFeedbackLodge("grm-1001-1-2026-0001"))![0];
+        var kept = (await app.Get<FeedbackLodgeService>().FetchFeedbackLodgeAsync("grm-1001-1-2026-0001"))![0];
         Assert.Equal((true, DateTime.Now.ToString("yyyy-MM-dd")), (kept.Reminder, kept.RemClarDate![..10]));
 
         await old.Find(".result-card + .grm-section button").ClickAsync(new MouseEventArgs());
@@ -125,6 +125,6 @@ public class ServerTests
         var fresh = await Search(app, "grm-1001-4-2026-9003");
         await fresh.Find(".result-card + .grm-section button").ClickAsync(new MouseEventArgs());
         Assert.Contains(wait, fresh.Markup);
-        Assert.Null((await app.Get<FeedbackLodgeService>().FetchAndShowFeedbackLodge("grm-1001-4-2026-9003"))![0].RemClarDate);
+        Assert.Null((await app.Get<FeedbackLodgeService>().FetchFeedbackLodgeAsync("grm-1001-4-2026-9003"))![0].RemClarDate);
     }
 }

@@ -478,7 +478,7 @@ namespace RuTIMS_GRM.Components.Pages
             {
                 // Surrounding whitespace is trimmed before the lookup, so a pasted code with
                 // trailing spaces still matches.
-                var data = await FeedbackLodgeService.FetchAndShowFeedbackLodge(grmCodeInput.Trim());
+                var data = await FeedbackLodgeService.FetchFeedbackLodgeAsync(grmCodeInput.Trim());
 
                 if (data == null || data.Count == 0)
                 {
