@@ -41,18 +41,17 @@ namespace RuTIMS_GRM.Services
                         // ends up holding only the server's list.
                         await _databaseIn.DeleteAllGrievanceTypeAsync();
 
-                        var dataEx = new List<GrievanceTypeData>();
+                        var grievanceTypes = new List<GrievanceTypeData>();
                         // Only Id and GrievanceType are copied into new model objects.
                         foreach (var x in jsonResponse)
                         {
-                            var model = new GrievanceTypeData
+                            grievanceTypes.Add(new GrievanceTypeData
                             {
                                Id = x.Id,
                                GrievanceType = x.GrievanceType,
-                            };
-                            dataEx.Add(model);
+                            });
                         }
-                        await _databaseIn.SaveGrievanceTypeAsync(dataEx);
+                        await _databaseIn.SaveGrievanceTypeAsync(grievanceTypes);
                         return true;
                     }
                 }

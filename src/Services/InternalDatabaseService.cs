@@ -42,10 +42,10 @@ public class InternalDatabaseService
         return await _databaseIn.InsertAllAsync(gt, runInTransaction: true);
     }
 
-    public async Task<int> SavePlripOfficeNameAsync(List<PlripOfficeNameData> gt)
+    public async Task<int> SavePlripOfficeNameAsync(List<PlripOfficeNameData> offices)
     {
         await Init();
-        return await _databaseIn.InsertAllAsync(gt, runInTransaction: true);
+        return await _databaseIn.InsertAllAsync(offices, runInTransaction: true);
     }
     public async Task<List<GrievanceTypeData>> GetDistinctGrievanceTypeAsync()
     {
@@ -68,7 +68,7 @@ public class InternalDatabaseService
         return items
             .GroupBy(g => g.OfficeCode)
             .Select(a => a.First())
-            .OrderBy(gt => gt.OfficeCode)
+            .OrderBy(office => office.OfficeCode)
             .ToList();
     }
 

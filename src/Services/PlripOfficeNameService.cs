@@ -40,20 +40,20 @@ public class PlripOfficeNameService
                     // The old rows are deleted before the insert, outside its transaction; if the
                     // insert fails the table stays empty.
                     await _databaseIn.DeleteAllPlripOfficeNameAsync();
-                    List<PlripOfficeNameData> db = new List<PlripOfficeNameData>();
+                    List<PlripOfficeNameData> offices = new List<PlripOfficeNameData>();
                     // Copies only Id, OfficeCode and OfficeName into new objects before saving.
-                    foreach (var gt in jsonResponse)
+                    foreach (var office in jsonResponse)
                     {
-                        db.Add(new PlripOfficeNameData
+                        offices.Add(new PlripOfficeNameData
                         {
-                            Id = gt.Id,
-                            OfficeCode = gt.OfficeCode,
-                            OfficeName = gt.OfficeName,
+                            Id = office.Id,
+                            OfficeCode = office.OfficeCode,
+                            OfficeName = office.OfficeName,
                         });
                     }
                     // Server Ids are kept as they are; a duplicate Id in the response fails the
                     // whole transactional insert.
-                    await _databaseIn.SavePlripOfficeNameAsync(db);
+                    await _databaseIn.SavePlripOfficeNameAsync(offices);
                     return true;
                 }
             }
